@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+
+namespace Orxe2Setup
+{
+    public class FileHandlingOfGruntFileJs
+    {
+        public string Path { get; set; }
+        public FileHandlingOfGruntFileJs(string pathOfGruntFileJS, string branchNumber)
+        {
+            Path = $@"{pathOfGruntFileJS}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\Grunt\Gruntfile.js";
+        }
+
+        public void HandleFile()
+        {
+            Console.WriteLine($"File Present - {File.Exists(Path)}");
+            if (File.Exists(Path))
+            {
+                FileInfo fileInfo = new FileInfo(Path);
+                fileInfo.IsReadOnly = false;
+                try
+                {
+                    Console.WriteLine("Making required changes in GruntFile.js file. Please wait...");
+                    string[] lines = File.ReadAllLines(Path);
+                    CopyTheFileAndBlankIt(Path);
+                    for (int i = 0; i < lines.Length; i++)
+                    {
+                        if (lines[i].ToLower().Contains("'autoprefixer',"))
+                        {
+                            lines[i] = string.Concat(lines[i].Split("'autoprefixer',"));
+                            WriteToFile(lines[i]);
+                        }
+                        else
+                        {
+                            WriteToFile(lines[i]);
+                        }
+                    }
+                    Console.WriteLine("Rewriting Done!!!");
+                    File.Delete(Path + "_TEMP");
+                    Console.ReadLine();
+                }
+                catch (Exception e)
+                {
+                    File.Delete(Path);
+                    File.Copy(Path + "_TEMP", Path);
+                    File.Delete(Path + "_TEMP");
+                    throw e;
+                }
+            }
+            else
+            {
+                Console.WriteLine("Error: File not found. please enter correct path.!!!");
+                Console.ReadLine();
+            }
+        }
+
+        public void WriteToFile(string line)
+        {
+            using (StreamWriter sw = File.AppendText(Path))
+            {
+                sw.WriteLine(line);
+            }
+        }
+
+        public void CopyTheFileAndBlankIt(string filePath)
+        {
+            File.Copy(filePath, filePath + "_TEMP");
+            File.WriteAllText(filePath, "");
+        }
+    }
+}
