@@ -14,7 +14,7 @@ namespace Orxe2Setup
 
         public FileHandlingPortalCsproj(string basePathOfFile, string branchNumber)
         {
-            Path = basePathOfFile + "\\AppDev\\Code\\ORXe\\" + branchNumber + "\\ORXe2.0\\02. UI\\Portal\\Portal.csproj.user";
+            Path = (basePathOfFile + "\\AppDev\\Code\\ORXe\\" + branchNumber + "\\ORXe2.0\\02. UI\\Portal\\Portal.csproj.user").Replace('\\', System.IO.Path.DirectorySeparatorChar);
             
 
         }

@@ -8,7 +8,7 @@ namespace Orxe2Setup
         public string Path { get; set; }
         public FileHandlingOfGruntFileJs(string pathOfGruntFileJS, string branchNumber)
         {
-            Path = $@"{pathOfGruntFileJS}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\Grunt\Gruntfile.js";
+            Path = $@"{pathOfGruntFileJS}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\Grunt\Gruntfile.js".Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         public void HandleFile()

@@ -8,7 +8,7 @@ namespace Orxe2Setup
         public string Path { get; set; }
         public FileHandlingOfGruntTargets(string pathOfGruntFile, string branchNumber)
         {
-            Path = $@"{pathOfGruntFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\Build\Grunt.targets";
+            Path = $@"{pathOfGruntFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\Build\Grunt.targets".Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         public void HandleFile()

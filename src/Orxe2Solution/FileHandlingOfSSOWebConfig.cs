@@ -9,7 +9,7 @@ namespace Orxe2Setup
         public string PortNumber { get; set; }
         public FileHandlingOfSSOWebConfig(string basePathOfFile, string portNumber)
         {
-            Path = $@"{basePathOfFile}\AppDev\Code\Standalone\SSO Simulator\SSO Simulator\Web.Config";
+            Path = $@"{basePathOfFile}\AppDev\Code\Standalone\SSO Simulator\SSO Simulator\Web.Config".Replace('\\', System.IO.Path.DirectorySeparatorChar);
             PortNumber = portNumber;
         }
 

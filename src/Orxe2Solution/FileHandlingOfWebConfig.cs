@@ -11,10 +11,10 @@ namespace Orxe2Setup
         public string BranchNumber { get; set; }
         public FileHandlingOfWebConfig(string basePathOfFile, string branchNumber, string environmentToPoint)
         {
-            Path = $@"{basePathOfFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\Web.Config";
+            Path = $@"{basePathOfFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\Web.Config".Replace('\\', System.IO.Path.DirectorySeparatorChar);
             EnvironmentToPoint = environmentToPoint;
             BranchNumber = branchNumber;
-            LucenePath = $@"{basePathOfFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\AutoSuggestIndex";
+            LucenePath = $@"{basePathOfFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\AutoSuggestIndex".Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         public void HandleFile()
@@ -137,7 +137,7 @@ namespace Orxe2Setup
             {
                 string[] temp = line.Trim().Split("Data Source");
                 string[] temp2 = temp[1].Split(";");
-                temp2[0] = ".";
+                temp2[0] = "=.";
                 temp2[1] = "initial catalog=txTEMPLARRESPONSIVE;User Id=sa;password=CHANGE_ME\" providerName=\"System.Data.SqlClient\"/>";
                 temp2[2] = "";
                 var result = temp[0] + "Data Source" + string.Join(";", temp2);

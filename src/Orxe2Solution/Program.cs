@@ -39,6 +39,13 @@ namespace Orxe2Setup
                 Console.WriteLine("::::::   Rewriting GruntFile.js Web.config File    ::::::");
                 FileHandlingOfGruntFileJs fileHandlingOfGruntFileJs = new FileHandlingOfGruntFileJs(basePathOfFile, branchNumber);
                 fileHandlingOfGruntFileJs.HandleFile();
+
+                Console.WriteLine("\n");
+
+                ///Adding the Portal.csproj.user file inside the Portal Folder
+                Console.WriteLine("::::::   Adding Portal.csproj.user File    ::::::");
+                FileHandlingPortalCsproj fileHandlingPortalCsproj = new FileHandlingPortalCsproj(basePathOfFile, branchNumber);
+                fileHandlingPortalCsproj.HandleFile();
             }
             catch (Exception e)
             {
