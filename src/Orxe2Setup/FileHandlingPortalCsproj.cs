@@ -34,6 +34,7 @@ namespace Orxe2Setup
 
                     Console.WriteLine("Rewriting Done!!!");
                     File.Copy("Portal.csproj.user", Path, true);
+                    File.Delete(Path + "_TEMP");
                 }
                 catch (Exception)
                 {

@@ -136,7 +136,7 @@ namespace Orxe2Setup
             if (line.Contains("Data Source"))
             {
                 string[] temp = line.Trim().Split("Data Source");
-                string[] temp2 = temp[1].Split(";");
+                string[] temp2 = temp[1].Split(";", 3);
                 temp2[0] = "=.";
                 temp2[1] = "initial catalog=txTEMPLARRESPONSIVE;User Id=sa;password=CHANGE_ME\" providerName=\"System.Data.SqlClient\"/>";
                 temp2[2] = "";

@@ -58,6 +58,7 @@ namespace Orxe2Setup
                 "<add name=\"TemplarDb\" connectionString=\"Data Source=DEVSQL07;Initial Catalog=txTEMPLAR;Integrated Security=True\" providerName=\"System.Data.SqlClient\" />",
                 "</connectionStrings>");
             Run("12.3", "44300", "T2");
+            Run("12.3", "44300", "T2");
             var lucenePath = Path.Combine(basePath, Portal + "AutoSuggestIndex");
             var moved = "https://T2-core.backend-host.example/api";
             Assert.Equal(new[] { "<appSettings>", $"<add key=\"Api\" value=\"{moved}\" />",
@@ -97,7 +98,7 @@ namespace Orxe2Setup
             Write(CsprojUser, "old");
             Run("12.3", "44300");
             Assert.Equal(template, File.ReadAllText(Path.Combine(basePath, CsprojUser)));
-            Assert.Equal(new[] { "old" }, Read(CsprojUser + "_TEMP"));
+            Assert.False(File.Exists(Path.Combine(basePath, CsprojUser + "_TEMP")));
         }
 
         [Fact]
