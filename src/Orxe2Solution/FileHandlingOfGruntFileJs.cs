@@ -6,9 +6,9 @@ namespace Orxe2Setup
     public class FileHandlingOfGruntFileJs
     {
         public string Path { get; set; }
-        public FileHandlingOfGruntFileJs(string pathOfGruntFileJS, string branchNumber)
+        public FileHandlingOfGruntFileJs(string basePathOfFile, string branchNumber)
         {
-            Path = $@"{pathOfGruntFileJS}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\Grunt\Gruntfile.js".Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            Path = $@"{basePathOfFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\Grunt\Gruntfile.js".Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         public void HandleFile()

@@ -6,9 +6,9 @@ namespace Orxe2Setup
     public class FileHandlingOfGruntTargets
     {
         public string Path { get; set; }
-        public FileHandlingOfGruntTargets(string pathOfGruntFile, string branchNumber)
+        public FileHandlingOfGruntTargets(string basePathOfFile, string branchNumber)
         {
-            Path = $@"{pathOfGruntFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\Build\Grunt.targets".Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            Path = $@"{basePathOfFile}\AppDev\Code\ORXe\{branchNumber}\ORXe2.0\02. UI\Portal\Build\Grunt.targets".Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         public void HandleFile()

@@ -14,7 +14,7 @@ namespace Orxe2Setup
                 var basePathOfFile = args[0].Trim();
                 var branchNumber = args[1].Trim();
                 var portNumber = args[2].Trim();
-                var url = args.Length < 4 || args[3] == null || args[3] == "" ? "T1" : args[3].Trim();
+                var environmentToPoint = args.Length < 4 || args[3] == null || args[3] == "" ? "T1" : args[3].Trim();
                 ///Rewriting the Grunt.targets file and emptying the body of each target
                 Console.WriteLine("::::::   Rewriting Grunt.targets File    ::::::");
                 
@@ -25,7 +25,7 @@ namespace Orxe2Setup
 
                 ///Rewriting the Web.config file inside the Portal Folder
                 Console.WriteLine("::::::   Rewriting Web.config File    ::::::");
-                FileHandlingOfWebConfig fileHandlingOfWebConfig = new FileHandlingOfWebConfig(basePathOfFile, branchNumber, url);
+                FileHandlingOfWebConfig fileHandlingOfWebConfig = new FileHandlingOfWebConfig(basePathOfFile, branchNumber, environmentToPoint);
                 fileHandlingOfWebConfig.HandleFile();
 
                 Console.WriteLine("\n");
