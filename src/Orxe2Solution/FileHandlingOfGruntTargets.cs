@@ -13,7 +13,7 @@ namespace Orxe2Setup
 
         public void HandleFile()
         {
-            bool isTyping = false;
+            bool isInsideTarget = false;
             Console.WriteLine($"File Present - {File.Exists(Path)}");
             if (File.Exists(Path))
             {
@@ -28,15 +28,15 @@ namespace Orxe2Setup
                     {                     
                         if (lines[i].Contains("<Target"))
                         {
-                            isTyping = true;
+                            isInsideTarget = true;
                             WriteToFile(lines[i]);
                         }
-                        else if (lines[i].Contains("</Target>") && isTyping)
+                        else if (lines[i].Contains("</Target>") && isInsideTarget)
                         {
-                            isTyping = false;                          
+                            isInsideTarget = false;                          
                             WriteToFile(lines[i]);
                         }
-                        else if (!isTyping)
+                        else if (!isInsideTarget)
                         {                           
                             WriteToFile(lines[i]);
                         }

@@ -22,13 +22,13 @@ namespace Orxe2Setup
                 fileInfo.IsReadOnly = false;
                 try
                 {
-                    bool isTyping = false;                   
+                    bool isLoadingAppSettings = false;                   
                     Console.WriteLine("Making required changes in SSO Web.Config file. Please wait...");
                     string[] lines = File.ReadAllLines(Path);
                     CopyTheFileAndBlankIt(Path);
                     foreach (string line in lines)
                     {
-                        if (isTyping)
+                        if (isLoadingAppSettings)
                         {
                             if (line.Trim().Contains("BookingToolBaseUrl"))
                             {
@@ -47,11 +47,11 @@ namespace Orxe2Setup
                         }
                         if (line.Trim().ToLower().Equals("<appsettings>"))
                         {
-                            isTyping = true;
+                            isLoadingAppSettings = true;
                         }
-                        if (line.Trim().ToLower().Equals("</appsettings>") && isTyping)
+                        if (line.Trim().ToLower().Equals("</appsettings>") && isLoadingAppSettings)
                         {
-                            isTyping = false;
+                            isLoadingAppSettings = false;
                         }
                     }
                     Console.WriteLine("Rewriting Done!!!");

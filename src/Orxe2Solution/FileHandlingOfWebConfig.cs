@@ -54,12 +54,12 @@ namespace Orxe2Setup
             try
             {
                 bool isLoadingAppSettings = false;
-                bool skipCmtemplarSettings = false;
-                bool skipClientSettings = false;
+                bool isLoadingCmtemplarSettings = false;
+                bool isLoadingClientSettings = false;
                 bool isLoadingConnectionStrings = false;
                 foreach (string line in lines)
                 {
-                    if (isLoadingAppSettings || skipCmtemplarSettings || skipClientSettings)
+                    if (isLoadingAppSettings || isLoadingCmtemplarSettings || isLoadingClientSettings)
                     {
                         AlterSettingsLines(line);
                     }
@@ -73,11 +73,11 @@ namespace Orxe2Setup
                     }
                     if (line.Trim().ToLower().Equals("<cmtemplar>"))
                     {
-                        skipCmtemplarSettings = true;
+                        isLoadingCmtemplarSettings = true;
                     }
-                    if (line.Trim().ToLower().Equals("</cmtemplar>") && skipCmtemplarSettings)
+                    if (line.Trim().ToLower().Equals("</cmtemplar>") && isLoadingCmtemplarSettings)
                     {
-                        skipCmtemplarSettings = false;
+                        isLoadingCmtemplarSettings = false;
                     }
                     if (line.Trim().ToLower().Equals("<connectionstrings>"))
                     {
@@ -97,11 +97,11 @@ namespace Orxe2Setup
                     }
                     if (line.Trim().ToLower().Equals("<client>"))
                     {
-                        skipClientSettings = true;
+                        isLoadingClientSettings = true;
                     }
-                    if (line.Trim().ToLower().Equals("</client>") && skipClientSettings)
+                    if (line.Trim().ToLower().Equals("</client>") && isLoadingClientSettings)
                     {
-                        skipClientSettings = false;
+                        isLoadingClientSettings = false;
                     }
                 }
             }
@@ -116,8 +116,8 @@ namespace Orxe2Setup
             if (line.Trim().Contains("-core.backend-host.example"))
             {
                 string[] temp = line.Split("-core.backend-host.example");
-                string endingPart = temp[0].Split("https://")[0] + "https://" + EnvironmentToPoint + "-core.backend-host.example" + temp[1];
-                WriteToFile(endingPart);
+                string resultString = temp[0].Split("https://")[0] + "https://" + EnvironmentToPoint + "-core.backend-host.example" + temp[1];
+                WriteToFile(resultString);
             }
             else if (line.Trim().Contains("<add key=\"IndexPath\"") || line.Trim().Contains("<add key=\"AirlineIndexPath\""))
             {
